@@ -15,13 +15,13 @@ namespace DeleteAppData
 
         /// <summary>
         /// Runs whenever the installer creates this class, on install and uninstall alike, so the
-        /// per-user data folder is wiped each time. An exception here is not caught.
+        /// per-user data folder is wiped each time. A failed wipe is only logged.
         /// </summary>
         public InstallerClass() 
 		{
             var path = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + Path.DirectorySeparatorChar + "WirelessSG";
             if (Directory.Exists(path))
-                Directory.Delete(path, true);
+                SafeDeleteDirectory(path);
         }
 
         public override void Uninstall(IDictionary savedState)

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Configuration.Install;
+using System.Diagnostics;
 using System.IO;
 using Xunit;
 
@@ -17,6 +18,8 @@ namespace DeleteAppData.Tests
             Directory.CreateDirectory(Path.Combine(data, "cache"));
             File.WriteAllText(Path.Combine(data, "settings.xml"), "<settings />");
             File.WriteAllText(Path.Combine(data, "cache", "page.html"), "<html />");
+            var locked = Path.Combine(data, "log.txt");
+            var console = Console.Out;
             var saved = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", config);
             try
@@ -32,9 +35,23 @@ namespace DeleteAppData.Tests
                 {
                     Assert.False(Directory.Exists(data));
                 }
+
+                // A file that cannot be deleted, as a locked one on Windows, is only written to the console.
+                Directory.CreateDirectory(data);
+                File.WriteAllText(locked, "log");
+                Process.Start("chattr", "+i " + locked).WaitForExit();
+                var output = new StringWriter();
+                Console.SetOut(output);
+                using (new InstallerClass())
+                {
+                    Assert.Contains("SafeDeleteDirectory Installer Class : ", output.ToString());
+                }
             }
             finally
             {
+                Console.SetOut(console);
+                if (File.Exists(locked))
+                    Process.Start("chattr", "-i " + locked).WaitForExit();
                 Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", saved);
                 Directory.Delete(config, true);
             }

@@ -109,6 +109,7 @@ namespace WSG.Windows
                 regVirtual.SetValue("MitigationAuditOptions", valueAuditMitigation, RegistryValueKind.Binary);
                 // With no kind given, this is written as a string value.
                 regVirtual.SetValue("EAFModules", " ");
+                regVirtual.Close();
 
                 /***********************
                  * WOW6432Node
@@ -123,7 +124,7 @@ namespace WSG.Windows
                 // the options is skipped.
                 if (regBase != null)
                 {
-
+                    regBase.Close();
                     regBase =
                         Registry.LocalMachine.OpenSubKey(
                             $"SOFTWARE\\WOW6432Node\\Microsoft\\Windows NT\\CurrentVersion\\Image File Execution Options\\{"Wireless@SGx.exe"}",
@@ -139,6 +140,7 @@ namespace WSG.Windows
                     regBase.SetValue("MitigationOptions", valueMitigation, RegistryValueKind.Binary);
                     regBase.SetValue("MitigationAuditOptions", valueAuditMitigation, RegistryValueKind.Binary);
                     regBase.SetValue("EAFModules", " ");
+                    regBase.Close();
                 }
 
             }
