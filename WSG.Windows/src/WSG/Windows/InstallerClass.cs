@@ -7,7 +7,6 @@ using System.IO;
 using System.Linq;
 using Microsoft.Win32;
 using System.Windows;
-using static System.Net.Mime.MediaTypeNames;
 using System.ComponentModel;
 
 
@@ -94,14 +93,14 @@ namespace WSG.Windows
                 //Setting Microsoft MitigationOptions for Registry
                 var regVirtual =
                     Registry.LocalMachine.OpenSubKey(
-                        $"SOFTWARE\\Microsoft\\Windows NT\\CurrentVersion\\Image File Execution Options\\{"Wireless@SGx.exe"}",
+                        "SOFTWARE\\Microsoft\\Windows NT\\CurrentVersion\\Image File Execution Options\\Wireless@SGx.exe",
                         true);
 
                 // OpenSubKey returns null for a missing key, so the key is created instead.
                 if (regVirtual == null)
                 {
                     regVirtual = Registry.LocalMachine.CreateSubKey(
-                        $"SOFTWARE\\Microsoft\\Windows NT\\CurrentVersion\\Image File Execution Options\\{"Wireless@SGx.exe"}");
+                        "SOFTWARE\\Microsoft\\Windows NT\\CurrentVersion\\Image File Execution Options\\Wireless@SGx.exe");
                 }
 
                 //set to Registy
@@ -117,7 +116,7 @@ namespace WSG.Windows
                 //Setting Microsoft MitigationOptions for Registry
                 var regBase =
                     Registry.LocalMachine.OpenSubKey(
-                    $"SOFTWARE\\WOW6432Node",
+                    "SOFTWARE\\WOW6432Node",
                     true);
 
                 // WOW6432Node exists only on 64-bit Windows. On 32-bit Windows the second copy of
@@ -127,13 +126,13 @@ namespace WSG.Windows
                     regBase.Close();
                     regBase =
                         Registry.LocalMachine.OpenSubKey(
-                            $"SOFTWARE\\WOW6432Node\\Microsoft\\Windows NT\\CurrentVersion\\Image File Execution Options\\{"Wireless@SGx.exe"}",
+                            "SOFTWARE\\WOW6432Node\\Microsoft\\Windows NT\\CurrentVersion\\Image File Execution Options\\Wireless@SGx.exe",
                             true);
 
                     if (regBase == null)
                     {
                         regBase = Registry.LocalMachine.CreateSubKey(
-                            $"SOFTWARE\\WOW6432Node\\Microsoft\\Windows NT\\CurrentVersion\\Image File Execution Options\\{"Wireless@SGx.exe"}");
+                            "SOFTWARE\\WOW6432Node\\Microsoft\\Windows NT\\CurrentVersion\\Image File Execution Options\\Wireless@SGx.exe");
                     }
 
                     //set to Registy
