@@ -43,11 +43,8 @@ namespace WSG.Windows
         /// </summary>
         protected override void OnCommitting(IDictionary savedState)
         {
-            //path for installed folder
-            var installedPath = string.Empty;
-
             //get installed folder path
-            installedPath = Context.Parameters["assemblypath"];
+            var installedPath = Context.Parameters["assemblypath"];
             // Cuts the executable name off the assembly path, so "C:\App\x.exe" gives "C:\App". A
             // path with no backslash gives -1 here, and Substring throws.
             installedPath = installedPath.Substring(0, installedPath.LastIndexOf('\\'));
